@@ -1,0 +1,18 @@
+#!/usr/bin/env bash
+# Installs what is missing (Mono, gcc, make), builds the native stand-ins and the solution, and
+# runs the tests.
+set -euo pipefail
+cd "$(dirname "$0")"
+
+missing=()
+dpkg -s mono-complete >/dev/null 2>&1 || missing+=(mono-complete)
+command -v gcc >/dev/null || missing+=(gcc)
+command -v make >/dev/null || missing+=(make)
+if [ ${#missing[@]} -gt 0 ]; then
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}"
+fi
+
+make -C stubs/native
+dotnet build BackEnd.slnx
+dotnet test BackEnd.slnx --no-build
