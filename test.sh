@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Installs what is missing (Mono, gcc, make), builds the native stand-ins and the solution, and
+# Installs what is missing (Mono, gcc, make, curl), builds the native stand-ins and the solution, and
 # runs the tests.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -8,6 +8,7 @@ missing=()
 dpkg -s mono-complete >/dev/null 2>&1 || missing+=(mono-complete)
 command -v gcc >/dev/null || missing+=(gcc)
 command -v make >/dev/null || missing+=(make)
+command -v curl >/dev/null || missing+=(curl)
 if [ ${#missing[@]} -gt 0 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}"

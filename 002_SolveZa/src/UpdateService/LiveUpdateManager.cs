@@ -1055,8 +1055,8 @@ namespace SolveZa.UpdateService
                 // answer.
                 bool isCPUNameExists = await CheckIfCPUNameExists(baseurl, ModelName, CurrentRegionAndLangTwo.LangTwo);
                 int OSID = await GetOSID(baseurl, ModelName, CurrentRegionAndLangTwo.LangTwo, isCPUNameExists);
-                string urlbiosBRIVERIA = "https://" + baseurl + "/support/api/product.asmx/GetPDBIOS?website=" + WebUtility.UrlEncode(CurrentRegionAndLangTwo.LangTwo) + "&model=" + WebUtility.UrlEncode(ModelName);
-                string urldrvBRIVERIA = "https://" + baseurl + "/support/api/product.asmx/GetPDDrivers?osid=" + WebUtility.UrlEncode(OSID.ToString()) + "&website=" + WebUtility.UrlEncode(CurrentRegionAndLangTwo.LangTwo) + "&model=" + WebUtility.UrlEncode(ModelName);
+                string urlbiosBRIVERIA = SupportSite(baseurl) + "/support/api/product.asmx/GetPDBIOS?website=" + WebUtility.UrlEncode(CurrentRegionAndLangTwo.LangTwo) + "&model=" + WebUtility.UrlEncode(ModelName);
+                string urldrvBRIVERIA = SupportSite(baseurl) + "/support/api/product.asmx/GetPDDrivers?osid=" + WebUtility.UrlEncode(OSID.ToString()) + "&website=" + WebUtility.UrlEncode(CurrentRegionAndLangTwo.LangTwo) + "&model=" + WebUtility.UrlEncode(ModelName);
                 //Check if need append cpu
                 if (isCPUNameExists)
                 {
@@ -1098,13 +1098,23 @@ namespace SolveZa.UpdateService
         }
 
         /// <summary>
+        /// "https://" + host, unless the SOLVEZA_SUPPORT_SITE setting points every support-site
+        /// call at another address (for example the stand-in in stubs/support-site).
+        /// </summary>
+        private static string SupportSite(string host)
+        {
+            string setting = Environment.GetEnvironmentVariable("SOLVEZA_SUPPORT_SITE");
+            return string.IsNullOrEmpty(setting) ? "https://" + host : setting.TrimEnd('/');
+        }
+
+        /// <summary>
         /// Throws when the response is empty or not JSON. Within the scan,
         /// GetDriverRequestURIInJsonAsync catches that.
         /// </summary>
         public async Task<bool> CheckIfCPUNameExists(string baseurl, string modelName, string lang)
         {
             string webapiName = "GetPDCPUName";
-            string requestURI = "https://" + baseurl + "/support/api/product.asmx/" + webapiName + "?website=" + WebUtility.UrlEncode(lang) + "&model=" + WebUtility.UrlEncode(modelName);
+            string requestURI = SupportSite(baseurl) + "/support/api/product.asmx/" + webapiName + "?website=" + WebUtility.UrlEncode(lang) + "&model=" + WebUtility.UrlEncode(modelName);
             bool isNameExist = false;
 
             JObject jsonObject = JObject.Parse(await GetHttpGetAsync(webapiName, requestURI));
@@ -1133,7 +1143,7 @@ namespace SolveZa.UpdateService
         {
             string webapiName = "GetPDOS";
             int ret = 0;
-            string requestURI = "https://" + baseurl + "/support/api/product.asmx/" + webapiName + "?website=" + WebUtility.UrlEncode(lang) + "&model=" + WebUtility.UrlEncode(modelName);
+            string requestURI = SupportSite(baseurl) + "/support/api/product.asmx/" + webapiName + "?website=" + WebUtility.UrlEncode(lang) + "&model=" + WebUtility.UrlEncode(modelName);
             if (haveCpu)
             {
                 requestURI = requestURI + "&cpu=" + WebUtility.UrlEncode(modelName);
@@ -1189,8 +1199,8 @@ namespace SolveZa.UpdateService
                 else
                 {
                     string ModelName = MachineStatus.MachineStatusHandler.Instance.GetModelName();
-                    string sgUrl = "https://www.vendor-support.example/support/webapi/Product/" + webapiName + "?website=global&model=" + WebUtility.UrlEncode(ModelName);
-                    string cnUrl = "https://www.vendor-support-cn.example/support/webapi/Product/" + webapiName + "?website=cn&model=" + WebUtility.UrlEncode(ModelName);
+                    string sgUrl = SupportSite("www.vendor-support.example") + "/support/webapi/Product/" + webapiName + "?website=global&model=" + WebUtility.UrlEncode(ModelName);
+                    string cnUrl = SupportSite("www.vendor-support-cn.example") + "/support/webapi/Product/" + webapiName + "?website=cn&model=" + WebUtility.UrlEncode(ModelName);
                     bool found = false;
                     try
                     {

@@ -1,0 +1,8 @@
+namespace SolveZa.Common
+{
+    public enum ResponseStatus
+    {
+        SUCCESS,
+        FAIL
+    }
+}

@@ -1,0 +1,13 @@
+namespace SolveZa.Common
+{
+    public enum ServiceErrorCode
+    {
+        Available,
+        NotSupport,
+        NotSupport_Smode,
+        NotSupport_AutoInstall,
+        AsciNotFound,
+        ServiceNotAvailable,
+        ServiceNeedUpdate
+    }
+}

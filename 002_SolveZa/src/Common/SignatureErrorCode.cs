@@ -1,0 +1,9 @@
+namespace SolveZa.Common
+{
+    public enum SignatureErrorCode
+    {
+        Valid,
+        Expired,
+        Invalid
+    }
+}
