@@ -18,6 +18,7 @@ namespace SolveZa.Helper
         const int AF_INET = 2;
         const int TCP_TABLE_OWNER_PID_ALL = 5;
         const uint NO_ERROR = 0;
+        const uint ERROR_INSUFFICIENT_BUFFER = 122;
 
         [StructLayout(LayoutKind.Sequential)]
         struct MIB_TCPROW_OWNER_PID
@@ -41,11 +42,18 @@ namespace SolveZa.Helper
         public uint? FindProcessID(IPEndPoint remote, IPEndPoint local)
         {
             int size = 0;
-            GetExtendedTcpTable(IntPtr.Zero, ref size, false, AF_INET, TCP_TABLE_OWNER_PID_ALL, 0);
-            IntPtr table = Marshal.AllocHGlobal(size);
+            uint result;
+            IntPtr table = IntPtr.Zero;
             try
             {
-                if (GetExtendedTcpTable(table, ref size, false, AF_INET, TCP_TABLE_OWNER_PID_ALL, 0) != NO_ERROR)
+                // The table may grow between the size query and the read, so ask again until the
+                // buffer is large enough.
+                while ((result = GetExtendedTcpTable(table, ref size, false, AF_INET, TCP_TABLE_OWNER_PID_ALL, 0)) == ERROR_INSUFFICIENT_BUFFER)
+                {
+                    Marshal.FreeHGlobal(table);
+                    table = Marshal.AllocHGlobal(size);
+                }
+                if (result != NO_ERROR)
                 {
                     LogManager.WriteLine(className, "GetExtendedTcpTable failed");
                     return null;
