@@ -16,4 +16,7 @@ fi
 
 make -C stubs/native
 dotnet build BackEnd.slnx
-dotnet test BackEnd.slnx --no-build
+log=$(mktemp)
+dotnet test BackEnd.slnx --no-build | tee "$log"
+sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\).*/\2 passed, \1 failed/p' "$log"
+rm -f "$log"

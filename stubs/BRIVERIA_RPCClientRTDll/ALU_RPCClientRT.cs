@@ -8,11 +8,14 @@
 //    with RpcCmd.SET_DRIVER_REQUEST_URI (JSON with DriverUrl and BIOSUrl), in the shape of
 //    GiftBox's DriverDownloadListV2; each file entry may add Tid, PackageSource, CurrentVersion,
 //    ACPower, NeedReboot, Severity and InstallResult (Installed, Failed or Reboot).
-//  - AddUpdateRequest queues items; each GetUpdateResultItem moves the queue on one step.
+//  - AddUpdateRequest queues items; each GetUpdateResultItem moves the queue on one step. While
+//    the queue holds items, the service's queue marker file exists at its Windows path, which
+//    on this machine is a file of that name in the working folder.
 //  - TraceOutput writes to standard output.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using Microsoft.Win32;
@@ -83,6 +86,7 @@ namespace BRIVERIA_RPCClientRTDll
         const string ServiceKey = @"SOFTWARE\BRIVERIA\BRIVERIA System Control Interface";
         const uint Running = 0x80000000;
         const byte BiosType = 1;
+        const string QueueMarker = @"C:\ProgramData\BRIVERIA\BRIVERIA System Control Interface\BriveriaSoftwareManager\BriveriaLiveUpdate\aluqueue_running";
 
         /// <summary>
         /// One catalogue entry as the service keeps it: the item and its extra fields.
@@ -264,6 +268,7 @@ namespace BRIVERIA_RPCClientRTDll
                     queue.Add(update);
                     results.Add(update);
                 }
+                File.WriteAllText(QueueMarker, string.Empty);
             }
             return (uint)RPCReturnCode.RPC_S_SUCCESS;
         }
@@ -288,6 +293,8 @@ namespace BRIVERIA_RPCClientRTDll
                 {
                     head.State = head.Source.FinalState;
                     queue.RemoveAt(0);
+                    if (queue.Count == 0)
+                        File.Delete(QueueMarker);
                     if (head.State != 3 && head.Source.Item.bType == BiosType)
                         biosStaged = true;
                     else if (head.State == 4)

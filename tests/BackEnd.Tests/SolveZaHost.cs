@@ -102,12 +102,13 @@ namespace BackEnd.Tests
                 supportSite = Run("python3", Quote(Path.Combine(Root, "stubs", "support-site", "server.py")) + " --port 0", null);
                 SupportSiteUrl = supportSite.StandardOutput.ReadLine();
             }
+            // Run in the registry's folder, where the service's queue marker file then lands.
             solveZa = Run("mono", Quote(Path.Combine(Root, "002_SolveZa", "bin", Configuration, "net48", "SolveZa.exe")), new Dictionary<string, string>
             {
                 { "MONO_REGISTRY_PATH", registry },
                 { "SOLVEZA_SUPPORT_SITE", SupportSiteUrl },
                 { "SOLVEZA_TOKEN_KEY", TokenKey }
-            });
+            }, registry);
             solveZa.OutputDataReceived += (s, e) => { lock (output) { if (e.Data != null) output.Add(e.Data); } };
             solveZa.BeginOutputReadLine();
             var deadline = DateTime.Now.AddSeconds(20);
@@ -129,9 +130,11 @@ namespace BackEnd.Tests
 
         static string Quote(string path) => "\"" + path + "\"";
 
-        static Process Run(string program, string arguments, Dictionary<string, string> environment)
+        static Process Run(string program, string arguments, Dictionary<string, string> environment, string workingDirectory = null)
         {
             var info = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            if (workingDirectory != null)
+                info.WorkingDirectory = workingDirectory;
             foreach (var pair in environment ?? new Dictionary<string, string>())
                 info.EnvironmentVariables[pair.Key] = pair.Value;
             return Process.Start(info);

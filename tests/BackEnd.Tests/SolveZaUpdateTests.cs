@@ -150,7 +150,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void ScanAndInstallRefuseWhatTheStateDoesNotAllow()
+        public void UpdateCommandsRefuseWhatTheStateDoesNotAllow()
         {
             using (var host = new SolveZaHost().Start())
             {
@@ -163,10 +163,12 @@ namespace BackEnd.Tests
                 Assert.Null(InstallResult(host));
                 Assert.Equal("SUCCESS", Action(host, "POST", "StartInstall", Install(ids)));
                 Assert.Equal("REJECT_INSTALLING", Action(host, "POST", "StartScan", Scan));
-                Assert.Equal("REJECT_NOSCANDATA", Action(host, "POST", "StartInstall", Install(ids)));
+                Assert.Equal("REJECT_INSTALLING", Action(host, "POST", "StartInstall", Install(ids)));
+                Assert.Equal("REJECT_INSTALLING", Action(host, "GET", "StartReboot"));
                 Assert.Equal(JTokenType.Null, ScanResult(host)["ScanList"].Type);
 
                 PollInstall(host);
+                Assert.Equal("REJECT_NOSCANDATA", Action(host, "POST", "StartInstall", Install(ids)));
                 Assert.Equal("REJECT_NEEDREBOOT", Action(host, "POST", "StartScan", Scan));
             }
         }
