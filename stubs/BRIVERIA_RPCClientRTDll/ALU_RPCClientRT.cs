@@ -38,7 +38,6 @@ namespace BRIVERIA_RPCClientRTDll
 
     public enum CmdUpgradeType : uint
     {
-        UPDATE_ALL = 0,
         UPDATE_SPECIFY = 1
     }
 

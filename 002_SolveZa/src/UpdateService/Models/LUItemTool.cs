@@ -7,7 +7,7 @@ namespace SolveZa.UpdateService.Models
     /// </summary>
     public static class LUItemTool
     {
-        static readonly string[] types = { "Driver", "BIOS", "Utility" };
+        static readonly string[] types = { "Driver", "BIOS" };
         static readonly string[] severities = { "Optional", "Recommended", "Critical" };
 
         public static string GetTypeString(byte type)

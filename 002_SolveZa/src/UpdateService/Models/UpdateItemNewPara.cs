@@ -8,8 +8,7 @@ namespace SolveZa.UpdateService.Models
         public enum ItemSourceType
         {
             Unknown = 0,
-            Live_Update = 1,
-            Windows_Update = 2
+            Live_Update = 1
         }
 
         public enum Tid
