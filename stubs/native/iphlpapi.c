@@ -107,8 +107,7 @@ uint32_t GetExtendedTcpTable(void *table, uint32_t *size, int order, uint32_t af
     if (size == NULL || af != AF_INET_WIN || tableClass != TCP_TABLE_OWNER_PID_ALL)
         return ERROR_INVALID_PARAMETER;
     count = read_connections(&list);
-    /* Room for a few more connections opened before the second call. */
-    needed = sizeof(uint32_t) + (uint32_t)(count + 16) * sizeof(MIB_TCPROW_OWNER_PID);
+    needed = sizeof(uint32_t) + (uint32_t)count * sizeof(MIB_TCPROW_OWNER_PID);
     if (table == NULL || *size < needed) {
         *size = needed;
         free(list);
