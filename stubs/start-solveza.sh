@@ -8,6 +8,13 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 : "${SOLVEZA_TOKEN_KEY:?set SOLVEZA_TOKEN_KEY to the key that stubs/token-service/sign.py signs with}"
 
+# Mono counts a socket in TIME-WAIT (state 06) as a listener, so Program would skip its port.
+time_wait() { grep -qE '^ *[0-9]+: [0-9A-F]+:(60FE|60FF|6100) [0-9A-F]+:[0-9A-F]+ 06 ' /proc/net/tcp; }
+if time_wait; then
+  echo "waiting until no socket in TIME-WAIT holds a port of 24830-24832 (Mono would count it as taken)"
+  while time_wait; do sleep 1; done
+fi
+
 registry=$(mktemp -d)
 cp -r "$root/stubs/machine-registry/." "$registry"
 python3 "$root/stubs/support-site/server.py" --port "${SUPPORT_SITE_PORT:-8090}" > "$registry/support-site.url" &
