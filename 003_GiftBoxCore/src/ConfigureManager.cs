@@ -265,7 +265,10 @@ namespace GiftBox.Core
 
         internal void Reload(string source = null)
         {
-            Init(source);
+            lock (_configureLock)
+            {
+                Init(source);
+            }
         }
         #endregion
 

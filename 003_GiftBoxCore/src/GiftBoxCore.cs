@@ -207,7 +207,7 @@ namespace GiftBox.Core
 
             foreach (var keyValueStr in keyValueList)
             {
-                string[] item = keyValueStr.Split('=');
+                string[] item = keyValueStr.Split(new char[] { '=' }, 2);
 
                 if (item.Length <= 1)
                     continue;
@@ -1265,6 +1265,7 @@ namespace GiftBox.Core
                     foreach (ManagementObject mo in mos.Get())
                     {
                         data.SerialNumber = mo["SerialNumber"].ToString().Trim();
+                        ret = GiftBoxAPIResult.API_SUCCESS;
                     }
                 }
                 catch (Exception)
@@ -1454,11 +1455,10 @@ namespace GiftBox.Core
 
                 try
                 {
-                    RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                    using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                     if (baseKey != null)
                     {
-                        RegistryKey factoryKey = baseKey.OpenSubKey(@"SOFTWARE\BRIVERIA\FactoryConfig", false);
-
+                        using (RegistryKey factoryKey = baseKey.OpenSubKey(@"SOFTWARE\BRIVERIA\FactoryConfig", false))
                         if (factoryKey != null)
                         {
                             string tempValue = string.Empty;
@@ -1543,10 +1543,10 @@ namespace GiftBox.Core
 
                     try
                     {
-                        Microsoft.Win32.RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                        using (Microsoft.Win32.RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                         if (baseKey != null)
                         {
-                            RegistryKey briveriaKey = baseKey.OpenSubKey(@"SOFTWARE\BRIVERIA\Config", false);
+                            using (RegistryKey briveriaKey = baseKey.OpenSubKey(@"SOFTWARE\BRIVERIA\Config", false))
                             if (briveriaKey != null)
                             {
                                 strUUID = (string)briveriaKey.GetValue("RandomUUID");
@@ -1585,10 +1585,10 @@ namespace GiftBox.Core
                     {
                         try
                         {
-                            RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                             if (baseKey != null)
                             {
-                                RegistryKey briveriaKey = baseKey.OpenSubKey(@"SOFTWARE\WOW6432Node\BRIVERIA\Config", false);
+                                using (RegistryKey briveriaKey = baseKey.OpenSubKey(@"SOFTWARE\WOW6432Node\BRIVERIA\Config", false))
                                 if (briveriaKey != null)
                                 {
                                     strUUID = (string)briveriaKey.GetValue("RandomUUID");
@@ -2065,7 +2065,9 @@ namespace GiftBox.Core
                 }
 
                 Regex numberRegex = new Regex(@"\d"); //Regular expression
-                modelseries = modelseries.Substring(0, numberRegex.Match(modelseries).Index);
+                var numberMatch = numberRegex.Match(modelseries);
+                if (numberMatch.Success)
+                    modelseries = modelseries.Substring(0, numberMatch.Index);
             }
             catch (Exception) { }
 
@@ -2078,7 +2080,7 @@ namespace GiftBox.Core
             string productline = "Notebook";
             if (m_devType != 0x0)
             {
-                if (m_devType == 0x03)
+                if ((m_devType == 0x03) || (m_devType == 0x83))
                     productline = "Desktop";
                 else if ((m_devType == 0x0A) ||
                          (m_devType == 0x1E) ||
@@ -2089,7 +2091,7 @@ namespace GiftBox.Core
                          (m_devType == 0x9F) ||
                          (m_devType == 0xA0))
                     productline = "Notebook";
-                else if (m_devType == 0x0D)
+                else if ((m_devType == 0x0D) || (m_devType == 0x8D))
                     productline = "All-In-One";
             }
             else
@@ -2680,7 +2682,7 @@ namespace GiftBox.Core
                                                                 return;
                                                             }
                                                             LogCritical(classname, "Download completed: " + appItem.AppID + ", " + string.Format("download_item_count={0}, ", download_item_count) + string.Format("processing_count={0}", processing_count));
-                                                            float download_progress = processing_count / download_item_count * 100;
+                                                            float download_progress = (float)processing_count / download_item_count * 100;
                                                             int event_code = (int)DL_EVENT.DOWNLOADPERCENT | (int)((download_progress < 100.0f) ? download_progress : 100.0f);
                                                             appItem.DownloadProgressPercentage = event_code;
 
@@ -2697,7 +2699,7 @@ namespace GiftBox.Core
                                                             if (e.ProgressPercentage > percentage)
                                                             {
                                                                 percentage = e.ProgressPercentage;
-                                                                float previous_progress = ((processing_count - 1) / download_item_count * 100);
+                                                                float previous_progress = ((float)(processing_count - 1) / download_item_count * 100);
                                                                 float download_progress = percentage / download_item_count + previous_progress;
                                                                 int event_code = (int)DL_EVENT.DOWNLOADPERCENT | (int)((download_progress < 100.0f) ? download_progress : 100.0f);
                                                                 appItem.DownloadProgressPercentage = event_code;
@@ -3332,7 +3334,7 @@ namespace GiftBox.Core
                 string model_name = string.Empty;
                 string model_series_name = string.Empty;
 
-                if ((m_modelSeries != string.Empty) && (m_c_modelName != string.Empty))
+                if ((m_modelSeries != string.Empty) && (m_modelName != string.Empty))
                 {
                     model_name = string.Copy(m_modelName);
                     model_series_name = string.Copy(m_modelSeries);

@@ -39,9 +39,15 @@ namespace GiftBox.Core
                     return;
 
                 GCHandle GCH = GCHandle.Alloc(bytearray, GCHandleType.Pinned);
-                IntPtr ptr = GCH.AddrOfPinnedObject();
-                TraceOutput(bytearray.Length, ptr);
-                GCH.Free();
+                try
+                {
+                    IntPtr ptr = GCH.AddrOfPinnedObject();
+                    TraceOutput(bytearray.Length, ptr);
+                }
+                finally
+                {
+                    GCH.Free();
+                }
             }
             catch
             {
@@ -58,9 +64,15 @@ namespace GiftBox.Core
                     return;
 
                 GCHandle GCH = GCHandle.Alloc(bytearray, GCHandleType.Pinned);
-                IntPtr ptr = GCH.AddrOfPinnedObject();
-                TraceOutputCritical(bytearray.Length, ptr);
-                GCH.Free();
+                try
+                {
+                    IntPtr ptr = GCH.AddrOfPinnedObject();
+                    TraceOutputCritical(bytearray.Length, ptr);
+                }
+                finally
+                {
+                    GCH.Free();
+                }
             }
             catch
             {
@@ -102,7 +114,7 @@ namespace GiftBox.Core
                     {
                         if (file_output_mode)
                         {
-                            File.AppendAllText(FilePathAndName, Message, Encoding.ASCII);
+                            File.AppendAllText(FilePathAndName, Message, Encoding.UTF8);
                         }
 
                         if (level == 1)

@@ -44,7 +44,7 @@ namespace GiftBox.Core
                     else
                     {
                         //find all id
-                        for (int i = 1; i < Item_Qty; i++)
+                        for (int i = 1; i <= Item_Qty; i++)
                         {
                             //Item_1, Item_2, ....
                             string section = "Item_" + i.ToString();
