@@ -39,9 +39,10 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void DesktopContractAsksForServiceUpdateUnlessVersionMatchesMinimumAndTarget()
+        public void DesktopContractSupportsMinimumToTargetAndAsksForServiceUpdateBelow()
         {
-            Assert.Equal(VersionContractResult.NeedUpdateService, Check(AppVersionContractType.UwpCheckDesktop, "1.2.3.5", "1.2.3.4", "9.9.9.9", "1.2.3.4").Item1);
+            Assert.Equal(VersionContractResult.SupportRange, Check(AppVersionContractType.UwpCheckDesktop, "1.2.3.6", "1.2.3.4", "9.9.9.9", "1.2.3.5").Item1);
+            Assert.Equal(VersionContractResult.NeedUpdateService, Check(AppVersionContractType.UwpCheckDesktop, "1.2.3.6", "1.2.3.4", "9.9.9.9", "1.2.3.3").Item1);
         }
 
         [Fact]
@@ -65,7 +66,7 @@ namespace BackEnd.Tests
         [Fact]
         public void IgnoringBuildNumberComparesTheTrimmedVersions()
         {
-            Assert.Equal(VersionContractResult.SupportRange, Check(AppVersionContractType.UwpCheckDesktop, "1.2.3.41", "1.2.3.41", "9.9.9.99", "1.2.3.47", true).Item1);
+            Assert.Equal(VersionContractResult.SupportRange, Check(AppVersionContractType.UwpCheckDesktop, "1.2.3.41", "1.2.3.41", "9.9.9.9", "1.2.3.52", true).Item1);
             Assert.Equal(VersionContractResult.NeedUpdateService, Check(AppVersionContractType.UwpCheckDesktop, "1.2.3.41", "1.2.3.41", "9.9.9.9", "1.2.3.47").Item1);
         }
 

@@ -33,7 +33,6 @@ namespace GiftBox.Common.DriverDownloadList
 
             if (HardwareInfoList != null)
             {
-                HardwareInfoList.Clear();
                 HardwareInfoList = null;
             }
         }
@@ -111,7 +110,6 @@ namespace GiftBox.Common.DriverDownloadList
         {
             if (Files != null)
             {
-                Files.Clear();
                 Files = null;
             }
         }
@@ -141,7 +139,6 @@ namespace GiftBox.Common.DriverDownloadList
         {
             if (Obj != null)
             {
-                Obj.Clear();
                 Obj = null;
             }
         }
@@ -196,7 +193,6 @@ namespace GiftBox.Common.DriverDownloadList
         {
             if (Obj != null)
             {
-                Obj.Clear();
                 Obj = null;
             }
         }
@@ -260,7 +256,6 @@ namespace GiftBox.Common.DriverDownloadList
         {
             if (device_list != null)
             {
-                device_list.Clear();
                 device_list = null;
             }
         }

@@ -221,7 +221,7 @@ namespace GiftBox.Common.ServerData
                         EULA_url = string.IsNullOrEmpty(metadata.EULA_url) ? defaultMuiData.EULA_url : metadata.EULA_url,
                         privacy_policy_url = string.IsNullOrEmpty(metadata.privacy_policy_url) ? defaultMuiData.privacy_policy_url : metadata.privacy_policy_url,
                         terms_of_service_url = string.IsNullOrEmpty(metadata.terms_of_service_url) ? defaultMuiData.terms_of_service_url : metadata.terms_of_service_url,
-                        e_bg = defaultMuiData.e_bg = string.IsNullOrEmpty(metadata.e_bg) ? null : AddCDNPrefix(metadata.e_bg),
+                        e_bg = string.IsNullOrEmpty(metadata.e_bg) ? defaultMuiData.e_bg : AddCDNPrefix(metadata.e_bg),
                         narrator = string.IsNullOrEmpty(metadata.narrator) ? defaultMuiData.narrator : metadata.narrator
                     };
                     // A non-empty list replaces the default list; a null or empty one inherits the

@@ -40,9 +40,9 @@ namespace GiftBox.Common.VersionContract
             _contractType = AppVersionContractType.None;
             _isIgnoreBuildNumber = false;
             _disposed = false;
-            // ignoreBuildNumber cuts this many characters past the last dot's index, so 2 keeps
-            // the dot and one character after it.
-            offset = 2;
+            // ignoreBuildNumber cuts the version at the last dot's index plus this offset, so 0 drops
+            // the dot and the whole last part.
+            offset = 0;
         }
         
         ~VersionContract()
@@ -140,9 +140,9 @@ namespace GiftBox.Common.VersionContract
             VersionContractInfo info = null;
             try
             {
-                // Supported only when the confirmed version exactly equals both the minimum and
-                // the target. Any other value asks for a service update.
-                if ((0 == _needConfirmedVersion.CompareTo(_minVersion)) && (0 == _targetVersion.CompareTo(_needConfirmedVersion)))
+                // Supported when the confirmed version lies from the minimum to the target, both
+                // included. Any other value asks for a service update.
+                if ((0 <= _needConfirmedVersion.CompareTo(_minVersion)) && (0 <= _targetVersion.CompareTo(_needConfirmedVersion)))
                     result = VersionContractResult.SupportRange;
                 else
                     result = VersionContractResult.NeedUpdateService;
