@@ -34,6 +34,10 @@ namespace SolveZa.UpdateService
         /// Ticks every 200 ms while a scan runs, each tick adding 5 to the scan progress.
         /// </summary>
         private Timer ScanProgressTimer;
+        /// <summary>
+        /// Held by a tick and by the scan's completion, so that no tick writes after 100 is set.
+        /// </summary>
+        private readonly object scanProgressLock = new object();
 
         /// <summary>
         /// Null until an install request is accepted, and reset to null when an install request
@@ -233,9 +237,12 @@ namespace SolveZa.UpdateService
                                     // The status leaves SCANNING before progress is set to 100. If
                                     // the order were reversed, the setter would hold the value at
                                     // 90.
-                                    currentScanStatus = ScanStatus.SCANCOMPLETE;
-                                    ScanProgressTimer?.Dispose();
-                                    ScanProgressValue = 100;
+                                    lock (scanProgressLock)
+                                    {
+                                        currentScanStatus = ScanStatus.SCANCOMPLETE;
+                                        ScanProgressTimer?.Dispose();
+                                        ScanProgressValue = 100;
+                                    }
                                 }
                                 else
                                 {
@@ -393,14 +400,17 @@ namespace SolveZa.UpdateService
                             };
                             installResult.AllDriversProgress.Add(installProgress);
                         }
-                        // Driver items are queued before BIOS items, one agent request per item.
+                        // Driver items are queued before BIOS items, one agent request per item. An
+                        // item that the agent does not queue is marked failed.
                         foreach (LUItem fwItem in driverItems)
                         {
-                            RunUpdate(fwItem);
+                            if (RunUpdate(fwItem) != (uint)RPCReturnCode.RPC_S_SUCCESS)
+                                SetQueueFailed(fwItem);
                         }
                         foreach (LUItem driverItem in fwItems)
                         {
-                            RunUpdate(driverItem);
+                            if (RunUpdate(driverItem) != (uint)RPCReturnCode.RPC_S_SUCCESS)
+                                SetQueueFailed(driverItem);
                         }
                     }
                     // An install counts as accepted if any entry was recorded, even when every
@@ -678,7 +688,11 @@ namespace SolveZa.UpdateService
 
         private void RunScanProgressTimer(Object state)
         {
-            ScanProgressValue = ScanProgressValue + 5;
+            lock (scanProgressLock)
+            {
+                if (currentScanStatus == ScanStatus.SCANNING)
+                    ScanProgressValue = ScanProgressValue + 5;
+            }
         }
 
         private JObject GetUpdateItemInJObject(LUItem luItem, UpdateItemNewPara newPara)
@@ -797,12 +811,15 @@ namespace SolveZa.UpdateService
                     }
                     result = true;
                 }
-                semaphoreGetUpgradableItems.Release();
                 LogManager.WriteLine(className, "Out");
             }
             catch (Exception ex)
             {
                 LogManager.WriteLine(className, ex.Message, ex.StackTrace, "CheckUpdate");
+            }
+            finally
+            {
+                semaphoreGetUpgradableItems.Release();
             }
             return result;
         }
@@ -810,7 +827,7 @@ namespace SolveZa.UpdateService
         /// <summary>
         /// The agent item is found by name, and that single item is placed in m_UpdateItems, which
         /// is cleared first. Each call therefore queues exactly one item. Returns the agent's
-        /// result code, or 0 when an exception is thrown.
+        /// result code, or RPC_E_FAIL when an exception is thrown.
         /// </summary>
         public uint RunUpdate(LUItem luItem)
         {
@@ -828,15 +845,29 @@ namespace SolveZa.UpdateService
             catch (Exception ex)
             {
                 LogManager.WriteLine(className, ex.Message, ex.StackTrace, "RunUpdate");
+                result = (uint)RPCReturnCode.RPC_E_FAIL;
             }
 
             return result;
         }
 
         /// <summary>
+        /// Marks the entries of an item that the agent did not queue as failed, so that its absence
+        /// from the agent's result list is not taken as installed.
+        /// </summary>
+        private void SetQueueFailed(LUItem luItem)
+        {
+            foreach (InstallProgress item in installResult.AllDriversProgress.Where(progress => progress.ID == luItem.ID))
+            {
+                item.Status = InstallStatus.FAIL.ToString();
+                installResult.ExistFailItem = true;
+            }
+        }
+
+        /// <summary>
         /// Maps the agent's result list onto installResult. An item missing from the list is taken
-        /// as installed. state_code values 0 to 4 map to WAITING, UPDATING, INSTALLED, FAIL and
-        /// REBOOT. Per-item percentages only ever rise.
+        /// as installed, unless it is marked failed. state_code values 0 to 4 map to WAITING,
+        /// UPDATING, INSTALLED, FAIL and REBOOT. Per-item percentages only ever rise.
         /// </summary>
         public void CheckUpdateStatus()
         {
@@ -864,7 +895,7 @@ namespace SolveZa.UpdateService
                     var rUrtListInCSharpFormat = ALU_RPCClientRTObj.m_UpdateResultItems.ToList();
                     foreach (InstallProgress item in installResult.AllDriversProgress)
                     {
-                        if (item.Status != InstallStatus.NOTFOUND.ToString())
+                        if (item.Status != InstallStatus.NOTFOUND.ToString() && item.Status != InstallStatus.FAIL.ToString())
                         {
                             LUItem foundLUItem = LUItems.FirstOrDefault(luItem => luItem.ID == item.ID);
                             if (foundLUItem != null)
