@@ -40,8 +40,8 @@ namespace GiftBox.Common.VersionContract
             _contractType = AppVersionContractType.None;
             _isIgnoreBuildNumber = false;
             _disposed = false;
-            // ignoreBuildNumber cuts the version at the last dot's index plus this offset, so 0 drops
-            // the dot and the whole last part.
+            // ignoreBuildNumber cuts the version at the last dot's index plus this offset, so 0
+            // drops the dot and the whole last part.
             offset = 0;
         }
         
