@@ -145,6 +145,18 @@ namespace BackEnd.Tests
             get { lock (output) { return string.Join("\n", output); } }
         }
 
+        /// <summary>
+        /// The log once it holds the text, or as it stands after five seconds: SolveZa's output is
+        /// read in the background and may arrive after the answer to the request that wrote it.
+        /// </summary>
+        public string LogWith(string text)
+        {
+            var deadline = DateTime.Now.AddSeconds(5);
+            while (!Log.Contains(text) && DateTime.Now < deadline)
+                Thread.Sleep(50);
+            return Log;
+        }
+
         public string Url(string path) => string.Format("http://127.0.0.1:{0}{1}", Port, path);
 
         /// <summary>

@@ -142,9 +142,9 @@ namespace BackEnd.Tests
                 PollInstall(host);
 
                 Assert.Equal("SUCCESS", Action(host, "GET", "StartReboot"));
-                Assert.Contains("BIOS update in UEFI requested", host.Log);
+                Assert.Contains("BIOS update in UEFI requested", host.LogWith("BIOS update in UEFI requested"));
                 Assert.Equal("SUCCESS", Action(host, "GET", "StartReboot"));
-                Assert.Contains("Reboot requested", host.Log);
+                Assert.Contains("Reboot requested", host.LogWith("Reboot requested"));
                 Assert.Equal("REJECT_NONEED", Action(host, "GET", "StartReboot"));
             }
         }
