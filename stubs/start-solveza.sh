@@ -26,4 +26,4 @@ export MONO_REGISTRY_PATH="$registry"
 export SOLVEZA_SUPPORT_SITE=$(cat "$registry/support-site.url")
 # The working folder is the temporary one, where the service stand-in's queue marker file lands.
 cd "$registry"
-mono "$root/002_SolveZa/bin/Debug/net48/SolveZa.exe"
+mono "$root/SolveZa/bin/Debug/net48/SolveZa.exe"

@@ -103,7 +103,7 @@ namespace BackEnd.Tests
                 SupportSiteUrl = supportSite.StandardOutput.ReadLine();
             }
             // Run in the registry's folder, where the service's queue marker file then lands.
-            solveZa = Run("mono", Quote(Path.Combine(Root, "002_SolveZa", "bin", Configuration, "net48", "SolveZa.exe")), new Dictionary<string, string>
+            solveZa = Run("mono", Quote(Path.Combine(Root, "SolveZa", "bin", Configuration, "net48", "SolveZa.exe")), new Dictionary<string, string>
             {
                 { "MONO_REGISTRY_PATH", registry },
                 { "SOLVEZA_SUPPORT_SITE", SupportSiteUrl },
