@@ -12,7 +12,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// SolveZa's start, request gate, availability and token answers (jobs 1 to 4).
+    /// SolveZa's start, request gate, availability and token answers.
     /// </summary>
     public class SolveZaGateTests
     {

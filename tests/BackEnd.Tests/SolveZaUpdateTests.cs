@@ -11,7 +11,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// Scan, install and reboot through the Update service (jobs 5 to 7), against the stand-ins.
+    /// Scan, install and reboot through the Update service, against the stand-ins.
     /// </summary>
     public class SolveZaUpdateTests
     {
