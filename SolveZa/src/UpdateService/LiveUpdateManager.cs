@@ -220,7 +220,7 @@ namespace SolveZa.UpdateService
                             currentScanStatus = ScanStatus.SCANNING;
                             // Must run before the task, because the catalogue URLs built during
                             // CheckUpdate read CurrentRegionAndLangTwo.
-                            GetRegionAndLangTwo(website, domain == StartScanDomainParams.CN.ToString());
+                            SetRegionAndLangTwo(website, domain == StartScanDomainParams.CN.ToString());
                             Task.Run(() =>
                             {
                                 ScanProgressValue = 0;
@@ -364,7 +364,7 @@ namespace SolveZa.UpdateService
                             string name = string.Empty;
                             int percentageCompleted = 0;
                             InstallStatus status = InstallStatus.NOTFOUND;
-                            LUItem luItem = LUItems.FirstOrDefault(LUItem => LUItem.ID == id);
+                            LUItem luItem = LUItems.FirstOrDefault(candidate => candidate.ID == id);
                             if (luItem != null)
                             {
                                 UpdateItemNewPara newPara = LUItems_NewPara?.FirstOrDefault(item_NewPara => item_NewPara.item_title == luItem.Title);
@@ -402,15 +402,15 @@ namespace SolveZa.UpdateService
                         }
                         // Driver items are queued before BIOS items, one agent request per item. An
                         // item that the agent does not queue is marked failed.
-                        foreach (LUItem fwItem in driverItems)
-                        {
-                            if (RunUpdate(fwItem) != (uint)RPCReturnCode.RPC_S_SUCCESS)
-                                SetQueueFailed(fwItem);
-                        }
-                        foreach (LUItem driverItem in fwItems)
+                        foreach (LUItem driverItem in driverItems)
                         {
                             if (RunUpdate(driverItem) != (uint)RPCReturnCode.RPC_S_SUCCESS)
                                 SetQueueFailed(driverItem);
+                        }
+                        foreach (LUItem fwItem in fwItems)
+                        {
+                            if (RunUpdate(fwItem) != (uint)RPCReturnCode.RPC_S_SUCCESS)
+                                SetQueueFailed(fwItem);
                         }
                     }
                     // An install counts as accepted if any entry was recorded, even when every
@@ -597,24 +597,24 @@ namespace SolveZa.UpdateService
             bool result = false;
             try
             {
-                UpdateServiceStatus UpdateServiceStatus = GetUpdateServiceStatus();
-                if (UpdateServiceStatus == UpdateServiceStatus.SERVICENOTFOUND)
+                UpdateServiceStatus updateServiceStatus = GetUpdateServiceStatus();
+                if (updateServiceStatus == UpdateServiceStatus.SERVICENOTFOUND)
                 {
                     currentScanStatus = ScanStatus.FAILED_SERVICENOTFOUND;
                 }
-                else if (UpdateServiceStatus == UpdateServiceStatus.SERVICENOTAVAILABLE)
+                else if (updateServiceStatus == UpdateServiceStatus.SERVICENOTAVAILABLE)
                 {
                     currentScanStatus = ScanStatus.FAILED_NOTAVAILABLE;
                 }
-                else if (UpdateServiceStatus == UpdateServiceStatus.AVAILABLE)
+                else if (updateServiceStatus == UpdateServiceStatus.AVAILABLE)
                 {
                     result = true;
                 }
-                else if (UpdateServiceStatus == UpdateServiceStatus.NOTSUPPORT)
+                else if (updateServiceStatus == UpdateServiceStatus.NOTSUPPORT)
                 {
                     currentScanStatus = ScanStatus.FAILED_SERVICENOTSUPPORT;
                 }
-                else if (UpdateServiceStatus == UpdateServiceStatus.SERVICENEEDUPDATE)
+                else if (updateServiceStatus == UpdateServiceStatus.SERVICENEEDUPDATE)
                 {
                     currentScanStatus = ScanStatus.FAILED_SERVICENEEDUPDATE;
                 }
@@ -633,7 +633,7 @@ namespace SolveZa.UpdateService
             bool result = true;
             try
             {
-                if (!CheckInternetStatusAsync())
+                if (!CheckInternetStatus())
                 {
                     result = false;
                     currentScanStatus = ScanStatus.FAILED_INTERNETISSUE;
@@ -650,7 +650,7 @@ namespace SolveZa.UpdateService
         /// <summary>
         /// Check Internet
         /// </summary>
-        public bool CheckInternetStatusAsync()
+        public bool CheckInternetStatus()
         {
             try
             {
@@ -660,7 +660,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "CheckInternetStatusAsync");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "CheckInternetStatus");
             }
             return false;
         }
@@ -668,7 +668,7 @@ namespace SolveZa.UpdateService
         /// <summary>
         /// Returns true while a BIOS flash or a reboot is pending.
         /// </summary>
-        public  bool Cancel_NeetReboot()
+        public  bool Cancel_NeedReboot()
         {
             bool result = false;
             try
@@ -680,7 +680,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "Cancel_NeetReboot");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "Cancel_NeedReboot");
             }
             LogManager.WriteLine(className, string.Format("return [{0}]", result));
             return result;
@@ -796,7 +796,7 @@ namespace SolveZa.UpdateService
                     GetLUItems();
                     LUItems_NewPara = RpcCmdRequestManager.Instance.GetUpdateItemNewPara();
                     HashSet<string> idSet = new HashSet<string>();
-                    foreach (LUItem LUItem in LUItems)
+                    foreach (LUItem luItem in LUItems)
                     {
                         string id;
                         // The loop guarantees unique IDs within one scan even in the unlikely case
@@ -807,7 +807,7 @@ namespace SolveZa.UpdateService
                         } while (idSet.Contains(id));
                         idSet.Add(id);
 
-                        LUItem.ID = id;
+                        luItem.ID = id;
                     }
                     result = true;
                 }
@@ -892,7 +892,7 @@ namespace SolveZa.UpdateService
                 }
                 else if (result == (uint)RPCReturnCode.RPC_S_SUCCESS)
                 {
-                    var rUrtListInCSharpFormat = ALU_RPCClientRTObj.m_UpdateResultItems.ToList();
+                    var updateResultItems = ALU_RPCClientRTObj.m_UpdateResultItems.ToList();
                     foreach (InstallProgress item in installResult.AllDriversProgress)
                     {
                         if (item.Status != InstallStatus.NOTFOUND.ToString() && item.Status != InstallStatus.FAIL.ToString())
@@ -900,15 +900,15 @@ namespace SolveZa.UpdateService
                             LUItem foundLUItem = LUItems.FirstOrDefault(luItem => luItem.ID == item.ID);
                             if (foundLUItem != null)
                             {
-                                int tmpInt = rUrtListInCSharpFormat.FindIndex(urt => urt.wszTitle == foundLUItem.Title);
-                                if (tmpInt == -1)
+                                int index = updateResultItems.FindIndex(urt => urt.wszTitle == foundLUItem.Title);
+                                if (index == -1)
                                 {
                                     item.Status = InstallStatus.INSTALLED.ToString();
                                     item.PercentageCompleted = 100;
                                 }
                                 else
                                 {
-                                    UpdateResultItem_RT urt = rUrtListInCSharpFormat[tmpInt];
+                                    UpdateResultItem_RT urt = updateResultItems[index];
                                     if (urt.state_code == 0)
                                     {
                                         item.Status = InstallStatus.WAITING.ToString();
@@ -1008,7 +1008,7 @@ namespace SolveZa.UpdateService
         /// For CN the website code is replaced by "cn"; in all other cases the website string is
         /// used as given.
         /// </summary>
-        public void GetRegionAndLangTwo(string website, bool isCN)
+        public void SetRegionAndLangTwo(string website, bool isCN)
         {
             RegionAndLangTwo regionAndLangTwo = new RegionAndLangTwo();
             try
@@ -1026,7 +1026,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "GetRegionAndLangTwo");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "SetRegionAndLangTwo");
             }
             LogManager.WriteLine(className, string.Format("[{0}][{1}]", regionAndLangTwo.LangTwo, regionAndLangTwo.IsCN));
             CurrentRegionAndLangTwo = regionAndLangTwo;
