@@ -127,8 +127,7 @@ namespace SolveZa.Manager
                                         return;
                                     }
 
-                                    ISupportCommand supportCmd = null;
-                                    supportCmd = supportSrv.GetCommand(commandString);
+                                    ISupportCommand supportCmd = supportSrv.GetCommand(commandString);
                                     if (supportCmd != null)
                                     {
                                         // The method must match the command's own method, not just

@@ -138,7 +138,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, ".ctor", 96);
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
         }
 
@@ -152,7 +152,7 @@ namespace SolveZa.UpdateService
         {
             // Throws ArgumentException when version is missing. That happens outside the try
             // block, so the exception reaches the caller and no Action is set.
-            string version = this.GetQueryString(request.QueryString, "version");
+            GetQueryString(request.QueryString, "version");
             try
             {
                 string key = "Action";
@@ -256,7 +256,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "StartScan");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
         }
 
@@ -266,7 +266,7 @@ namespace SolveZa.UpdateService
         /// </summary>
         public void GetScanResult(HttpListenerRequest request, ref JObject resultJObject)
         {
-            string version = this.GetQueryString(request.QueryString, "version");
+            GetQueryString(request.QueryString, "version");
             try
             {
                 ServiceVersionManager.Instance.GetCurrentVersion();
@@ -302,7 +302,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(this.className, ex.Message, ex.StackTrace, "GetScanResult");
+                LogManager.WriteLine(this.className, ex.Message, ex.StackTrace);
             }
         }
 
@@ -312,7 +312,7 @@ namespace SolveZa.UpdateService
         /// </summary>
         public void StartInstall(HttpListenerRequest request, ref JObject resultJObject)
         {
-            string version = this.GetQueryString(request.QueryString, "version");
+            GetQueryString(request.QueryString, "version");
             try
             {
                 string key = "Action";
@@ -436,13 +436,13 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "StartInstall");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
         }
 
         public void GetInstallResult(HttpListenerRequest request, ref JObject resultJObject)
         {
-            string version = this.GetQueryString(request.QueryString, "version");
+            GetQueryString(request.QueryString, "version");
             try
             {
                 ServiceVersionManager.Instance.GetCurrentVersion();
@@ -462,7 +462,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "GetInstallResult");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
         }
 
@@ -472,7 +472,7 @@ namespace SolveZa.UpdateService
         /// </summary>
         public void StartReboot(HttpListenerRequest request, ref JObject resultJObject)
         {
-            string version = this.GetQueryString(request.QueryString, "version");
+            GetQueryString(request.QueryString, "version");
             try
             {
                 string key = "Action";
@@ -497,7 +497,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                 LogManager.WriteLine(className, ex.Message, ex.StackTrace, "StartReboot");
+                 LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
         }
 
@@ -520,7 +520,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "GetQueryString");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
                 throw new ArgumentException("Fail to get query string: " + target);
             }
         }
@@ -580,7 +580,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "GetUpdateServiceStatus");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
                 // Any failure while checking counts as not available, so the scan does not go on.
                 result = UpdateServiceStatus.SERVICENOTAVAILABLE;
             }
@@ -621,7 +621,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "ContinuePreCheck_Service");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
             LogManager.WriteLine(className, string.Format("return [{0}]", result));
             return result;
@@ -641,7 +641,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "ContinuePreCheck_Internet");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
             LogManager.WriteLine(className, string.Format("return [{0}]", result));
             return result;
@@ -660,7 +660,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "CheckInternetStatus");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
             return false;
         }
@@ -680,7 +680,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "Cancel_NeedReboot");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
             LogManager.WriteLine(className, string.Format("return [{0}]", result));
             return result;
@@ -722,7 +722,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "GetUpdateItemInJObject");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
             return ret;
         }
@@ -741,7 +741,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "SendDriverRequestURIToService");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
             return result;
         }
@@ -789,8 +789,7 @@ namespace SolveZa.UpdateService
                 LogManager.WriteLine(className, "In");
                 semaphoreGetUpgradableItems.Wait();
                 //Send DriverRequestURI to the update service
-                bool SendDriverRequestURI = SendDriverRequestURIToService();
-                if (SendDriverRequestURI)
+                if (SendDriverRequestURIToService())
                 {
                     ALU_RPCClientRTObj.GetUpgradableItems(ALU_RPCClientRTObj.GetRunningMode());
                     GetLUItems();
@@ -815,7 +814,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "CheckUpdate");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
             finally
             {
@@ -844,7 +843,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "RunUpdate");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
                 result = (uint)RPCReturnCode.RPC_E_FAIL;
             }
 
@@ -973,7 +972,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "CheckUpdateStatus");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
         }
 
@@ -1026,7 +1025,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "SetRegionAndLangTwo");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
             LogManager.WriteLine(className, string.Format("[{0}][{1}]", regionAndLangTwo.LangTwo, regionAndLangTwo.IsCN));
             CurrentRegionAndLangTwo = regionAndLangTwo;
@@ -1063,7 +1062,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "GetHttpGetAsync");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
             LogManager.WriteLine(className, "retStr: [" + retStr + "]");
             return retStr;
@@ -1122,7 +1121,7 @@ namespace SolveZa.UpdateService
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "GetDriverRequestURIInJsonAsync");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
             LogManager.WriteLine(className, "ret: [" + retStr + "]");
             return retStr;
@@ -1253,7 +1252,7 @@ namespace SolveZa.UpdateService
                     }
                     catch (Exception ex)
                     {
-                        LogManager.WriteLine(className, ex.Message, ex.StackTrace, "GetAutoInstall");
+                        LogManager.WriteLine(className, ex.Message, ex.StackTrace);
                     }
                     if (!found)
                     {
@@ -1275,14 +1274,14 @@ namespace SolveZa.UpdateService
                         }
                         catch (Exception ex)
                         {
-                            LogManager.WriteLine(className, ex.Message, ex.StackTrace, "GetAutoInstall");
+                            LogManager.WriteLine(className, ex.Message, ex.StackTrace);
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                LogManager.WriteLine(className, ex.Message, ex.StackTrace, "GetAutoInstall");
+                LogManager.WriteLine(className, ex.Message, ex.StackTrace);
             }
             return ret;
         }
