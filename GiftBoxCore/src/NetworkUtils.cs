@@ -14,19 +14,19 @@ namespace GiftBox.Core
         {
             get
             {
-                bool flag = false;
+                bool isConnected = false;
 
                 try
                 {
                     int description;
-                    flag = NetworkUtils.InternetGetConnectedState(out description, 0);
+                    isConnected = InternetGetConnectedState(out description, 0);
                 }
                 catch
                 {
-                    flag = false;
+                    isConnected = false;
                 }
 
-                return flag;
+                return isConnected;
             }
         }
 

@@ -154,7 +154,7 @@ namespace GiftBox.Common.VersionContract
             }
            
             info = new VersionContractInfo { minVersion = _minVersion.ToString(), targetVersion = _targetVersion.ToString(), remoteVersion = _remoteVersion, result = result };
-            return new Tuple<VersionContractResult, VersionContractInfo>(result, info); ;
+            return new Tuple<VersionContractResult, VersionContractInfo>(result, info);
         }
 
         private Tuple<VersionContractResult, VersionContractInfo> IdentifyUwp()
@@ -177,7 +177,7 @@ namespace GiftBox.Common.VersionContract
                 result = VersionContractResult.Fail;
             }
             info = new VersionContractInfo { minVersion = _minVersion.ToString(), targetVersion = _targetVersion.ToString(), remoteVersion = _remoteVersion, result = result };
-            return new Tuple<VersionContractResult, VersionContractInfo>(result, info); ;
+            return new Tuple<VersionContractResult, VersionContractInfo>(result, info);
         }
 
 
