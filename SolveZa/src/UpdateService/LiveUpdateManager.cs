@@ -1244,7 +1244,7 @@ namespace SolveZa.UpdateService
                             if (result != null)
                             {
                                 // Assigns the cache and the return value together.
-                                ret = (bool)(IsAutoinstall = (bool)result);
+                                ret = (bool)(IsAutoinstall = result);
                                 LogManager.WriteLine(className, string.Format("WW auto_install: [{0}]", ret));
                                 found = true;
                             }
@@ -1267,7 +1267,7 @@ namespace SolveZa.UpdateService
                                 bool? result = objList?.Value<bool>();
                                 if (result != null)
                                 {
-                                    ret = (bool)(IsAutoinstall = (bool)result);
+                                    ret = (bool)(IsAutoinstall = result);
                                     LogManager.WriteLine(className, string.Format("CN auto_install: [{0}]", ret));
                                 }
                             }
