@@ -220,7 +220,7 @@ namespace SolveZa.UpdateService
                             currentScanStatus = ScanStatus.SCANNING;
                             // Must run before the task, because the catalogue URLs built during
                             // CheckUpdate read CurrentRegionAndLangTwo.
-                            SetRegionAndLangTwo(website, domain == StartScanDomainParams.CN.ToString());
+                            GetRegionAndLangTwo(website, domain == StartScanDomainParams.CN.ToString());
                             Task.Run(() =>
                             {
                                 ScanProgressValue = 0;
@@ -1007,7 +1007,7 @@ namespace SolveZa.UpdateService
         /// For CN the website code is replaced by "cn"; in all other cases the website string is
         /// used as given.
         /// </summary>
-        public void SetRegionAndLangTwo(string website, bool isCN)
+        public void GetRegionAndLangTwo(string website, bool isCN)
         {
             RegionAndLangTwo regionAndLangTwo = new RegionAndLangTwo();
             try
